@@ -254,9 +254,8 @@ namespace galtetro.Screen
                   acctExtOrgIdJson.ExtAcctNbrDisplay = (acctExtOrgIdJson.ExtAcctNbrDisplay.Substring(acctExtOrgIdJson.ExtAcctNbrDisplay.Length - 4)).PadLeft(acctExtOrgIdJson.ExtAcctNbrDisplay.Length, 'X');
                   // Inserts a space after every group of four. The extra ++i steps over the space
                   // just inserted, so 16 characters become "XXXX XXXX XXXX 1234". The bound is
-                  // re-read each pass because each insert lengthens the string, which also adds a
-                  // trailing space when the length is a multiple of four.
-                  for (int i = 4; i <= acctExtOrgIdJson.ExtAcctNbrDisplay.Length; i += 4)
+                  // re-read each pass because each insert lengthens the string.
+                  for (int i = 4; i < acctExtOrgIdJson.ExtAcctNbrDisplay.Length; i += 4)
                   {
                     acctExtOrgIdJson.ExtAcctNbrDisplay = acctExtOrgIdJson.ExtAcctNbrDisplay.Insert(i, " ");
                     ++i;
@@ -334,9 +333,9 @@ namespace galtetro.Screen
               if (maskCardNumbers)
               {
                 // Same masking as for credit cards: the last four characters stay visible, X pads
-                // the rest, and a space follows every four characters.
+                // the rest, and a space goes between groups of four.
                 debitJson.ExtCardNbrDisplay = (debitJson.ExtCardNbrDisplay.Substring(debitJson.ExtCardNbrDisplay.Length - 4)).PadLeft(debitJson.ExtCardNbrDisplay.Length, 'X');
-                for (int i = 4; i <= debitJson.ExtCardNbrDisplay.Length; i += 4)
+                for (int i = 4; i < debitJson.ExtCardNbrDisplay.Length; i += 4)
                 {
                   debitJson.ExtCardNbrDisplay = debitJson.ExtCardNbrDisplay.Insert(i, " ");
                   ++i;

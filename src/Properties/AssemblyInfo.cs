@@ -1,0 +1,6 @@
+using System.Reflection;
+using galtetro.Screen;
+
+[assembly: AssemblyTitle("galtetro.Screen")]
+[assembly: AssemblyVersion(BuildInformation.Version)]
+[assembly: AssemblyFileVersion(BuildInformation.Version)]
