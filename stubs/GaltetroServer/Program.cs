@@ -61,7 +61,7 @@ namespace GaltetroServer
         text = "Missing or wrong X-Api-Key";
       } else if (post && path == "/sso/guid") {
         string guid = Guid.NewGuid().ToString();
-        lock (signOns) signOns[guid] = serializer.Deserialize<Dictionary<string, string>>(body);
+        signOns[guid] = serializer.Deserialize<Dictionary<string, string>>(body);
         text = serializer.Serialize(new { guid });
       } else if (post && path == "/sso/transformData") {
         string inputData = serializer.Deserialize<Dictionary<string, string>>(body)["inputData"];
