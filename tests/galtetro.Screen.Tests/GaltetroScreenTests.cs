@@ -92,8 +92,7 @@ namespace galtetro.Screen.Tests
     public async Task getDebitCards_lists_agreements_with_members_and_issues_of_person_or_organization()
     {
       string json = await galtetro.getDebitCards();
-      Assert.Equal("501,502,503,504", string.Join(",", new JavaScriptSerializer().Deserialize<List<JSONDebitCard>>(json).Select(card => card.AgreeNbr)));
-      Assert.Contains("\"ExtCardNbrDisplay\":\"XXXX XXXX XXXX 7899\"", json);
+      Assert.Equal("501 XXXX XXXX XXXX 7899, 502 XXXX XXXX XXXX XXXX XXXX XXXX XXXX 84CD, 503 XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX XXXX A1EA, 504 XXXX XXXX XXXX XXXX XXXX XXXX XXXX 4242", debit(json));
       Assert.Contains("\"Members\":[{\"MemberNbr\":1,\"CurrentIssueNbr\":2,\"Issues\":[{\"IssueNbr\":2,\"CurrStatusCd\":\"ACT\"", json);
       TaskManager.ActiveTask = new CoreTask { ActiveOrganization = new Org { OrgNbr = 2 } };
       json = await galtetro.getDebitCards();
