@@ -116,7 +116,7 @@ namespace galtetro.Screen
     public List<string> CreditCardCodes;
     public List<string> DebitCardCodes;
     public List<string> AccountStatusCodes;
-    public bool maskCardNumbers;
+    public bool maskCardNumbers = true;
   }
 
   public class BrowserInterface
@@ -434,7 +434,9 @@ namespace galtetro.Screen
                   Thread cefThread = new Thread(
                     new ThreadStart(() => {
                       Application.EnableVisualStyles();
-                      Application.SetCompatibleTextRenderingDefault(false);
+                      // The host's windows already exist, and then this setting can no longer be
+                      // changed and throws.
+                      try { Application.SetCompatibleTextRenderingDefault(false); } catch (InvalidOperationException) { }
 
                       // CefSharp may be initialized only once per process, so an existing
                       // initialization is reused.
@@ -454,6 +456,8 @@ namespace galtetro.Screen
                 // Show error if url is invalid
                 MessageBox.Show("Invalid URL provided.", "GALTETRO QuickAssist Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
               }
+            } else {
+              MessageBox.Show("API Error: " + await response.Content.ReadAsStringAsync(), "GALTETRO QuickAssist Error - quickAssist", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
           }
         }
@@ -478,10 +482,10 @@ namespace galtetro.Screen
             var serializer = new JavaScriptSerializer();
             JSONConfig config = serializer.Deserialize<JSONConfig>(contents);
 
-            // These lists are replaced as delivered, even when empty or null. An empty list turns
-            // that filter off.
-            listCreditCardMiAcctTypCd = config.CreditCardCodes;
-            listDebitCardAgreeTypeCd = config.DebitCardCodes;
+            // These lists are replaced as delivered, even when empty. An empty or missing list
+            // turns that filter off.
+            listCreditCardMiAcctTypCd = config.CreditCardCodes ?? new List<String> { };
+            listDebitCardAgreeTypeCd = config.DebitCardCodes ?? new List<String> { };
             // Status codes are replaced only by a non-empty list, so the default statuses survive
             // a config that omits them.
             if (config.AccountStatusCodes != null && config.AccountStatusCodes.Count > 0)

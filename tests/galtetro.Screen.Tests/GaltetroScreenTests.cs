@@ -111,9 +111,12 @@ namespace galtetro.Screen.Tests
     [Fact]
     public async Task getConfig_applies_the_servers_codes_and_masking()
     {
-      // No status codes: ACT, CO and CWB stay, so the closed 1004 is still left out.
+      // Nothing given: masking stays on, no code filters, and ACT, CO and CWB stay, so the closed
+      // 1004 is still left out.
+      serve("{}");
       await galtetro.getConfig();
       Assert.Equal("1001 XXXX XXXX XXXX 4444, 1002 XXXX XXXX XXXX 0004, 1003 XXXX XXXX XXXX XXXX XXXX XXXX XXXX 70FC", credit(await galtetro.getCreditCards()));
+      Assert.StartsWith("501 XXXX XXXX XXXX 7899, 502 XXXX XXXX XXXX XXXX XXXX XXXX XXXX 84CD, 503", debit(await galtetro.getDebitCards()));
 
       serve("{\"CreditCardCodes\":[\"VISA\"],\"DebitCardCodes\":[\"DBT\"],\"AccountStatusCodes\":[\"ACT\"],\"maskCardNumbers\":false}");
       await galtetro.getConfig();
