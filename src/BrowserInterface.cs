@@ -457,7 +457,7 @@ namespace galtetro.Screen
                 MessageBox.Show("Invalid URL provided.", "GALTETRO QuickAssist Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
               }
             } else {
-              MessageBox.Show("API Error: " + await response.Content.ReadAsStringAsync(), "GALTETRO QuickAssist Error - quickAssist", MessageBoxButtons.OK, MessageBoxIcon.Error);
+              throw new Exception("API Error: " + await response.Content.ReadAsStringAsync());
             }
           }
         }
