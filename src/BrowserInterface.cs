@@ -542,8 +542,8 @@ namespace galtetro.Screen
 
           using (var httpContent = new StringContent(postData.body)) {
             httpContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-            foreach (var header in postData.headers) {
-              httpContent.Headers.Add(((HeaderData)header).name, ((HeaderData)header).value);
+            foreach (HeaderData header in postData.headers) {
+              httpContent.Headers.Add(header.name, header.value);
             }
 
             var response = await client.PostAsync(galtetroUrl + "/sso/transformData", httpContent);
