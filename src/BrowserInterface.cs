@@ -382,8 +382,7 @@ namespace galtetro.Screen
           MessageBox.Show(e.Message, "GALTETRO QuickAssist Error - getDebitCards", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
-      string json = new JavaScriptSerializer().Serialize(debitJsonColl);
-      return json;
+      return new JavaScriptSerializer().Serialize(debitJsonColl);
     }
 
     public void developerTools()
