@@ -21,7 +21,7 @@ namespace galtetro.Screen
 
 
     // There are no instances of this class.
-    private BuildInformation() { ;}
+    private BuildInformation() { }
 
     public static Version GetVersionObject()
     {
